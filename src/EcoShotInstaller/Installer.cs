@@ -6,7 +6,7 @@ using System.IO;
 namespace EcoShotInstaller {
 	class Installer
 	{
-		private const string pluginUrl = "https://downloads.example/plugin";
+		private readonly string pluginUrl = Properties.Settings.Default.PluginUrl;
 
 		private readonly string changeLogUrl;
 		// %LocalAppData%\Metail

@@ -13,5 +13,14 @@ namespace EcoShotInstaller.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://downloads.example/plugin")]
+        public string PluginUrl {
+            get {
+                return ((string)(this["PluginUrl"]));
+            }
+        }
     }
 }
