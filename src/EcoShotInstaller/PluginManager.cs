@@ -63,7 +63,7 @@ namespace EcoShotInstaller {
 					return true;
 				}
 
-				var parts = entry.Location.Split('\\');
+				var parts = entry.Location.Split('\\', '/');
 				if (parts[parts.Length - 1] == "SylevelPreview") {
 					var p = parts[parts.Length - 2];
 
