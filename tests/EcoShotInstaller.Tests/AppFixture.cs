@@ -14,21 +14,20 @@ namespace EcoShotInstaller.Tests
 	// (stubs/download-server/server.py) serving a folder whose changelog each test writes.
 	public class AppFixture : IDisposable
 	{
-		public readonly string Served;
+		readonly string served;
 		readonly string root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 		readonly Process server;
 
 		public AppFixture()
 		{
-			Served = Path.Combine(root, "served");
-			foreach (var version in new[] { "2.0", "2.2" })
+			served = Path.Combine(root, "served");
+			// The server zips each version's folder; EcoShot-2.1 lacks plugin.json.
+			foreach (var (version, file) in new[] { ("2.0", "plugin.json"), ("2.1", "readme.txt"), ("2.2", "plugin.json") })
 			{
-				string plugin = Path.Combine(Served, $"EcoShot-{version}", "SylevelPreview");
+				string plugin = Path.Combine(served, $"EcoShot-{version}", "SylevelPreview");
 				Directory.CreateDirectory(plugin);
-				File.WriteAllText(Path.Combine(plugin, "plugin.json"), "{}");
+				File.WriteAllText(Path.Combine(plugin, file), "{}");
 			}
-			Directory.CreateDirectory(Path.Combine(Served, "EcoShot-2.1", "SylevelPreview"));
-			File.WriteAllText(Path.Combine(Served, "EcoShot-2.1", "SylevelPreview", "readme.txt"), "no plugin.json");
 
 			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(root, "data"));
 			Properties.Settings.Default["PluginUrl"] = "http://127.0.0.1:8000";
@@ -40,7 +39,7 @@ namespace EcoShotInstaller.Tests
 				dir = Path.GetDirectoryName(dir);
 			}
 			string script = Path.Combine(dir, "stubs", "download-server", "server.py");
-			server = Process.Start(new ProcessStartInfo("python3", $"\"{script}\" \"{Served}\"") { UseShellExecute = false });
+			server = Process.Start(new ProcessStartInfo("python3", $"\"{script}\" \"{served}\"") { UseShellExecute = false });
 
 			WaitFor(() =>
 			{
@@ -51,7 +50,7 @@ namespace EcoShotInstaller.Tests
 
 		public void Serve(string changelog)
 		{
-			File.WriteAllText(Path.Combine(Served, "changelog2.json"), changelog);
+			File.WriteAllText(Path.Combine(served, "changelog2.json"), changelog);
 		}
 
 		// Runs Installer.Update against the served changelog and returns the statuses it reported.
