@@ -70,8 +70,10 @@ namespace EcoShotInstaller.Tests
 			bool ended = true;
 			var watchdog = new Timer { Interval = 5000, Enabled = true };
 			watchdog.Tick += (sender, e) => { ended = false; context.ExitThread(); };
-			Application.Idle += (sender, e) => trayIcon.ContextMenu.MenuItems[1].PerformClick();
+			EventHandler clickExit = (sender, e) => trayIcon.ContextMenu.MenuItems[1].PerformClick();
+			Application.Idle += clickExit;
 			Application.Run(context);
+			Application.Idle -= clickExit;
 			watchdog.Dispose();
 			Assert.True(ended, "Exit did not end the message loop");
 			Assert.False(trayIcon.Visible);
