@@ -50,6 +50,7 @@ namespace EcoShotInstaller
                 catch (HttpRequestException ex)
                 {
                     Console.WriteLine($"Error: {ex.Message}");
+					completion(null);
                 } catch (JsonException ex) {
 					Console.WriteLine($"JSON parsing error: {ex} ({url})");
 						completion(null);
@@ -75,16 +76,14 @@ namespace EcoShotInstaller
                     }
 
 					System.Diagnostics.Trace.TraceInformation("ZIP file extracted successfully.");
-
-                    completion();
                 }
                 catch (Exception ex)
                 {
                     System.Diagnostics.Trace.TraceError("Error extracting ZIP file: " + ex.Message);
-
-					completion();
                 }
             }
+
+            completion();
         }
     }
 }

@@ -111,6 +111,10 @@ namespace EcoShotInstaller {
 			}
 			else
 			{
+				if (Directory.Exists(ecoShotHome))
+				{
+					Directory.Delete(ecoShotHome, true);
+				}
 				FileUtil.CreateFolderIfMissing(ecoShotHome);
 
 				string downloadUrl = $"{pluginUrl}/EcoShot-{entry.Version}.zip";

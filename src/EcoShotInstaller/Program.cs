@@ -118,7 +118,7 @@ namespace EcoShotInstaller
 			return OSUtil.IsProcessRunning("VStitcher", 1);
         }
 
-		System.Timers.Timer timer;
+		Timer timer;
 
 		int pollIntervalMs = 3600000;
 
@@ -129,13 +129,12 @@ namespace EcoShotInstaller
 				return;
 			}
 
-  			timer = new System.Timers.Timer(pollIntervalMs);
-			timer.Elapsed += TimerElapsed;
-			timer.AutoReset = true;
+  			timer = new Timer { Interval = pollIntervalMs };
+			timer.Tick += TimerElapsed;
 			timer.Start();
 		}
 
-		void TimerElapsed(Object sender, System.Timers.ElapsedEventArgs e) {
+		void TimerElapsed(Object sender, EventArgs e) {
 			Console.WriteLine("Polling...");
 			Installer.Instance.Update(Update);
 		}

@@ -21,13 +21,14 @@ namespace EcoShotInstaller.Tests
 		public AppFixture()
 		{
 			served = Path.Combine(root, "served");
-			// The server zips each version's folder; EcoShot-2.1 lacks plugin.json.
+			// The server zips each version's folder; EcoShot-2.1 lacks plugin.json, EcoShot-2.0 holds a readme first.
 			foreach (var (version, file) in new[] { ("2.0", "plugin.json"), ("2.1", "readme.txt"), ("2.2", "plugin.json") })
 			{
 				string plugin = Path.Combine(served, $"EcoShot-{version}", "SylevelPreview");
 				Directory.CreateDirectory(plugin);
 				File.WriteAllText(Path.Combine(plugin, file), "{}");
 			}
+			File.WriteAllText(Path.Combine(served, "EcoShot-2.0", "readme.txt"), "{}");
 
 			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(root, "data"));
 			Properties.Settings.Default["PluginUrl"] = "http://127.0.0.1:8000";

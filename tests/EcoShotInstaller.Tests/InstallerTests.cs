@@ -50,6 +50,9 @@ namespace EcoShotInstaller.Tests
 				new PluginManager.Entry(dev, false),
 				new PluginManager.Entry("/opt/Other/SylevelPreview", true),
 			}));
+			// An interrupted download left a file that the zip holds.
+			Directory.CreateDirectory(PluginPath("2.0"));
+			File.WriteAllText(Path.Combine(installer.SylevelHome, "EcoShot-2.0", "readme.txt"), "");
 
 			Assert.Equal(new List<Status> { Status.Installing, Status.InstalledJustNow }, app.Update(Changelog("2.0")));
 			Assert.True(File.Exists(Path.Combine(PluginPath("2.0"), "plugin.json")));

@@ -51,10 +51,21 @@ namespace EcoShotInstaller.Tests
 		public void TrayShowsTheInstalledVersionAndOneChangesItem()
 		{
 			app.Serve("{\"Versions\":[{\"Version\":\"2.2\",\"Changes\":[\"One\"]}]}");
-			var trayIcon = TrayIcon(new EcoShotApplicationContext());
+			var context = new EcoShotApplicationContext();
+			var trayIcon = TrayIcon(context);
 
 			AppFixture.WaitFor(() => Menu(trayIcon)[0] == "🎉 Latest: v2.2 (Installed)");
 			Assert.Equal(new[] { "🎉 Latest: v2.2 (Installed)", "Changes", "Exit" }, Menu(trayIcon));
+
+			// The poll updates the tray only through the messages of the thread that made it.
+			app.Serve("{\"Versions\":[]}");
+			using (var timer = (Timer)typeof(EcoShotApplicationContext).GetField("timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(context))
+			{
+				timer.Interval = 500;
+				System.Threading.Thread.Sleep(1500);
+				Assert.Equal("🎉 Latest: v2.2 (Installed)", Menu(trayIcon)[0]);
+				AppFixture.WaitFor(() => Menu(trayIcon)[0] == "❌ Latest: ? (Failed)");
+			}
 		}
 
 		[Fact]
