@@ -42,13 +42,13 @@ namespace EcoShotInstaller {
 		{
 			RegistryKey reg = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
 			string startValue = reg.GetValue(appName) as string;
-			string applicationName = Assembly.GetEntryAssembly().Location;
+			string applicationPath = Assembly.GetEntryAssembly().Location;
 
-			if (startValue != applicationName)
+			if (startValue != applicationPath)
 			{
 				try
 				{
-					reg.SetValue(appName, applicationName);
+					reg.SetValue(appName, applicationPath);
 				}
 				catch (Exception ex)
 				{
