@@ -65,9 +65,9 @@ namespace EcoShotInstaller {
 
 				var parts = entry.Location.Split('\\', '/');
 				if (parts[parts.Length - 1] == "SylevelPreview") {
-					var p = parts[parts.Length - 2];
+					var versionFolder = parts[parts.Length - 2];
 
-					if (p.Contains("EcoShot") && !p.Contains("EcoShot-Dev")) {
+					if (versionFolder.Contains("EcoShot") && !versionFolder.Contains("EcoShot-Dev")) {
 						hasChanged = true;
 						return false;
 					}
